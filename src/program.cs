@@ -65,9 +65,9 @@ namespace Podcasts_One
                 XmlNode oldNode = document.SelectSingleNode("/podcasts/pod[name=" + XPathLiteral(name) + "]");
                 oldNode.ParentNode.RemoveChild(oldNode);
                 document.Save(Variables.pdatab);
-                if (System.IO.File.Exists(Variables.pfeeddir + name + ".xml"))
+                if (System.IO.File.Exists(Path.Combine(Variables.pfeeddir, name + ".xml")))
                 {
-                    System.IO.File.Delete(Variables.pfeeddir + name + ".xml");
+                    System.IO.File.Delete(Path.Combine(Variables.pfeeddir, name + ".xml"));
                 }
                 return true;
             }
@@ -150,7 +150,7 @@ namespace Podcasts_One
             XmlNodeList nlistSingle = null;
             try {
             XmlDocument doc = new XmlDocument();
-            doc.Load(Variables.pfeeddir + pod + ".xml");
+            doc.Load(Path.Combine(Variables.pfeeddir, pod + ".xml"));
             XmlNodeList nchild = doc.SelectNodes("rss/channel/item/title[.=" + XPathLiteral(episode) + "]");
             MessageBox.Show(pod + ", episode " + episode + "is on it's way");
             return nchild;
@@ -171,7 +171,6 @@ namespace Podcasts_One
                 {
                     DownloadManager dm = new DownloadManager();
                     dm.DownloadAllFeeds();
-                    this.ReloadLocalFeed(feedName);
                 }
                 doc.Load(loadDoc+".xml");
                 XmlNodeList items = doc.SelectNodes("rss/channel/item");
@@ -204,11 +203,11 @@ namespace Podcasts_One
         {
             Environment.SpecialFolder itunesPath = Environment.SpecialFolder.MyMusic;
             Environment.GetFolderPath(itunesPath);
-            if (!System.IO.Directory.Exists(Variables.pdatab1 + feedName))
+            if (!System.IO.Directory.Exists(Path.Combine(Variables.pdatab1, feedName)))
             {
                 try
                 {
-                   System.IO.Directory.CreateDirectory(Variables.pdatab1 + feedName);
+                   System.IO.Directory.CreateDirectory(Path.Combine(Variables.pdatab1, feedName));
                 }
                 catch (IOException ex)
                 {
@@ -294,7 +293,7 @@ namespace Podcasts_One
             {
                 WebClient dl = new WebClient();
                 
-                dl.DownloadFileAsync(new System.Uri(url), destDoc + ".xml");
+                dl.DownloadFile(new System.Uri(url), destDoc + ".xml");
                 return true;
             }
             
@@ -332,11 +331,7 @@ namespace Podcasts_One
                 }
             }
             // find download url from feed
-            XmlDocument feed = new XmlDocument();
-            feed.Load("feeds/" + podcast + ".xml");
-            XmlNode item = feed.SelectSingleNode("rss/channel/item/title[.=" + PodcastManager.XPathLiteral(episode) + "]");
-            XmlNode itemup = item.ParentNode;
-            string url = itemup["link"].InnerText;
+            string url = new PodcastManager().GetEpisodeEnclosureUrl(podcast, episode);
             System.Windows.Forms.MessageBox.Show("downloading from " + url);
             try
             {
@@ -347,7 +342,7 @@ namespace Podcasts_One
                 string fileSave = "shows/" + podcast + "-" + episode + "." + ext;
                 MessageBox.Show(fileSave);
                 dl.DownloadProgressChanged += new DownloadProgressChangedEventHandler(ProgressChanged);
-                dl.DownloadFileAsync(new System.Uri(url), fileSave);
+                dl.DownloadFile(new System.Uri(url), fileSave);
                 MessageBox.Show(podcast + ", episode " + episode + " has downloaded successfully!");
                 return true;
             }
