@@ -9,10 +9,10 @@ namespace Podcasts_One
 {  
     public class PodcastManager
     {
-        private static string ReplaceEscape(string str) {
+        internal static string ReplaceEscape(string str) {
             if (str.Contains(":"))
-                str = str.Replace(":", ":'");
-            return str;
+                str = str.Replace(":", "-");
+            return string.Join("-", str.Split(Path.GetInvalidFileNameChars()));
         }
         internal static string XPathLiteral(string value)
         {
@@ -37,6 +37,8 @@ namespace Podcasts_One
                     XmlElement elemfeed = doc.CreateElement("feed");
 
                     elemtitle.InnerText = FetchNewFeedName(url);
+                    if (elemtitle.InnerText == "ERROR!")
+                        return false;
                     elemfeed.InnerText = url;
                     elem.AppendChild(elemtitle);
                     elem.AppendChild(elemfeed);
@@ -337,9 +339,9 @@ namespace Podcasts_One
             {
                 WebClient dl = new WebClient();
                 dl.Headers.Add("User-Agent", "Mozilla/4.0 (compatible; MSIE 8.0)");
-                string ext = Path.GetExtension(url).Substring(1);
+                string ext = Path.GetExtension(new System.Uri(url).AbsolutePath);
                 MessageBox.Show(ext);
-                string fileSave = "shows/" + podcast + "-" + episode + "." + ext;
+                string fileSave = "shows/" + PodcastManager.ReplaceEscape(podcast + "-" + episode + ext);
                 MessageBox.Show(fileSave);
                 dl.DownloadProgressChanged += new DownloadProgressChangedEventHandler(ProgressChanged);
                 dl.DownloadFile(new System.Uri(url), fileSave);

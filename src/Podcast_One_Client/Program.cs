@@ -37,7 +37,8 @@ namespace Podcasts_One
             }
             else if (command == "refresh")
             {
-                Console.WriteLine(dm.DownloadSingleFeed(args[1], pm.GetUrlFromName(args[1])));
+                string url = pm.GetUrlFromName(args[1]);
+                Console.WriteLine(url != "" && dm.DownloadSingleFeed(args[1], url));
             }
             else if (command == "episodes" && args.Length > 1)
             {

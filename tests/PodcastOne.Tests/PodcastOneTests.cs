@@ -24,17 +24,17 @@ namespace Podcasts_One
             pm.VerifyDatabase();
         }
 
-        // Writes a feed whose episodes each enclose a file of their own, and returns the feed's file:// URI.
+        // Writes a feed whose episodes each enclose a file of their own by a url with a query, and returns the feed's file:// URI.
         private string WriteFeed(string title, params string[] episodes)
         {
             string items = "";
             foreach (string episode in episodes)
             {
-                string audio = Path.Combine(temp, episode + ".mp3");
+                string audio = Path.Combine(temp, Path.GetRandomFileName() + ".mp3");
                 File.WriteAllText(audio, "audio of " + episode);
-                items += "<item><title>" + episode + "</title><link>http://localhost/page</link><enclosure url=\"" + new Uri(audio) + "\" /></item>";
+                items += "<item><title>" + episode + "</title><link>http://localhost/page</link><enclosure url=\"" + new Uri(audio) + "?id=1\" /></item>";
             }
-            string feed = Path.Combine(temp, title + ".xml");
+            string feed = Path.Combine(temp, Path.GetRandomFileName() + ".xml");
             File.WriteAllText(feed, "<rss><channel><title>" + title + "</title>" + items + "</channel></rss>");
             return new Uri(feed).ToString();
         }
@@ -69,9 +69,12 @@ namespace Podcasts_One
             string url = WriteFeed("Bob's Show", "One");
             Assert.True(pm.AddFeed(url));
             Assert.False(pm.AddFeed(url));
+            Assert.False(pm.AddFeed(new Uri(Path.Combine(temp, "gone.xml")).ToString()));
             XmlNode pod = Assert.Single(pm.ListAllFeeds().Cast<XmlNode>());
             Assert.Equal("Bob's Show", pod["name"].InnerText);
             Assert.Equal(url, pod["feed"].InnerText);
+            Assert.True(pm.AddFeed(WriteFeed("Talk: Tech", "One")));
+            Assert.Equal("Talk- Tech", pm.ListAllFeeds()[1]["name"].InnerText);
         }
 
         [Fact]
@@ -90,7 +93,9 @@ namespace Podcasts_One
         {
             pm.AddFeed(WriteFeed("Show A", "One"));
             pm.AddFeed(WriteFeed("Show B", "Two"));
+            pm.AddFeed(WriteFeed("AC/DC Weekly", "Three"));
             dm.DownloadAllFeeds();
+            Assert.Contains("<title>Three</title>", File.ReadAllText(Path.Combine(Variables.pfeeddir, "AC-DC Weekly.xml")));
             Assert.Contains("<title>One</title>", File.ReadAllText(Path.Combine(Variables.pfeeddir, "Show A.xml")));
             Assert.Contains("<title>Two</title>", File.ReadAllText(Path.Combine(Variables.pfeeddir, "Show B.xml")));
             Assert.True(dm.DownloadSingleFeed("Show A", pm.GetUrlFromName("Show A")));
@@ -109,7 +114,7 @@ namespace Podcasts_One
         [Fact]
         public void DownloadShowsTheEpisodeMakesItsFolderAndSavesTheEnclosure()
         {
-            pm.AddFeed(WriteFeed("Show A", "One", "It's Two"));
+            pm.AddFeed(WriteFeed("Show A", "One", "It's Two", "Part 1/2"));
             dm.DownloadAllFeeds();
             XmlNode title = Assert.Single(CloseDialogs(() => pm.ShowEpisodeInfo("Show A", "It's Two")).Cast<XmlNode>());
             Assert.Equal("It's Two", title.InnerText);
@@ -119,6 +124,8 @@ namespace Podcasts_One
             File.Delete(saved);
             Assert.True(CloseDialogs(() => dm.DownloadEpisode("Show A", "It's Two")));
             Assert.Equal("audio of It's Two", File.ReadAllText(saved));
+            Assert.True(CloseDialogs(() => dm.DownloadEpisode("Show A", "Part 1/2")));
+            Assert.Equal("audio of Part 1/2", File.ReadAllText(Path.Combine("shows", "Show A-Part 1-2.mp3")));
             Assert.False(CloseDialogs(() => dm.DownloadEpisode("Show A", "Nine")));
         }
     }
