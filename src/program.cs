@@ -205,11 +205,11 @@ namespace Podcasts_One
         {
             Environment.SpecialFolder itunesPath = Environment.SpecialFolder.MyMusic;
             Environment.GetFolderPath(itunesPath);
-            if (!System.IO.Directory.Exists(Path.Combine(Variables.pdatab1, feedName)))
+            if (!System.IO.Directory.Exists(Path.Combine(Variables.pdatadir, feedName)))
             {
                 try
                 {
-                   System.IO.Directory.CreateDirectory(Path.Combine(Variables.pdatab1, feedName));
+                   System.IO.Directory.CreateDirectory(Path.Combine(Variables.pdatadir, feedName));
                 }
                 catch (IOException ex)
                 {
@@ -240,7 +240,7 @@ namespace Podcasts_One
             {
                 try
                 {
-                    System.IO.Directory.CreateDirectory(Variables.pdatab1);
+                    System.IO.Directory.CreateDirectory(Variables.pdatadir);
                     System.IO.File.Copy("PodcastDatabase.xml", Variables.pdatab);
                 }
                 catch (IOException ex)

@@ -7,9 +7,9 @@ namespace Podcasts_One
     {
         public Variables() { }
 
-        public static string pdatab1 = Path.Combine(Environment.GetFolderPath(
+        public static string pdatadir = Path.Combine(Environment.GetFolderPath(
             Environment.SpecialFolder.ApplicationData), "Podcast One");
-        public static string pdatab = Path.Combine(pdatab1, "PodcastDatabase.xml");
-        public static string pfeeddir = Path.Combine(pdatab1, "Feeds");
+        public static string pdatab = Path.Combine(pdatadir, "PodcastDatabase.xml");
+        public static string pfeeddir = Path.Combine(pdatadir, "Feeds");
     }
 }

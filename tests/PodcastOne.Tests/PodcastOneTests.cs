@@ -17,9 +17,9 @@ namespace Podcasts_One
 
         public PodcastOneTests()
         {
-            Variables.pdatab1 = Path.Combine(temp, "Podcast One");
-            Variables.pdatab = Path.Combine(Variables.pdatab1, "PodcastDatabase.xml");
-            Variables.pfeeddir = Path.Combine(Variables.pdatab1, "Feeds");
+            Variables.pdatadir = Path.Combine(temp, "Podcast One");
+            Variables.pdatab = Path.Combine(Variables.pdatadir, "PodcastDatabase.xml");
+            Variables.pfeeddir = Path.Combine(Variables.pdatadir, "Feeds");
             Directory.CreateDirectory(temp);
             pm.VerifyDatabase();
         }
@@ -119,7 +119,7 @@ namespace Podcasts_One
             XmlNode title = Assert.Single(CloseDialogs(() => pm.ShowEpisodeInfo("Show A", "It's Two")).Cast<XmlNode>());
             Assert.Equal("It's Two", title.InnerText);
             pm.CheckPodcastFolder("Show A");
-            Assert.True(Directory.Exists(Path.Combine(Variables.pdatab1, "Show A")));
+            Assert.True(Directory.Exists(Path.Combine(Variables.pdatadir, "Show A")));
             string saved = Path.Combine("shows", "Show A-It's Two.mp3");
             File.Delete(saved);
             Assert.True(CloseDialogs(() => dm.DownloadEpisode("Show A", "It's Two")));
