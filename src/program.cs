@@ -26,7 +26,7 @@ namespace Podcasts_One
         }
         public bool AddFeed(string url)
         {
-            if (!CheckFeedExists(url) == true)
+            if (!CheckFeedExists(url))
             {
                 try
                 {
@@ -149,7 +149,6 @@ namespace Podcasts_One
         }
         public XmlNodeList ShowEpisodeInfo(string pod, string episode)
         {
-            XmlNodeList nlistSingle = null;
             try {
             XmlDocument doc = new XmlDocument();
             doc.Load(Path.Combine(Variables.pfeeddir, pod + ".xml"));
@@ -160,7 +159,7 @@ namespace Podcasts_One
         catch
         {
             MessageBox.Show("Error getting Episode Information");
-            return nlistSingle;
+            return null;
         }}
         public XmlNodeList ReloadLocalFeed(string feedName)
         {
@@ -181,8 +180,7 @@ namespace Podcasts_One
             catch
             {
                 MessageBox.Show("Error reloading local xml feed");
-                XmlNodeList items_error = null;
-                return items_error;
+                return null;
             }
         }
         public string GetUrlFromName(string feedName)
@@ -229,7 +227,7 @@ namespace Podcasts_One
             {
                 if (item["title"].InnerText == episodeName)
                 {
-                    url = item["enclosure"].Attributes["url"].Value.ToString();
+                    url = item["enclosure"].Attributes["url"].Value;
                 }
             }
             return url;
